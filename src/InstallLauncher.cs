@@ -60,7 +60,7 @@ namespace Installer.InstallLauncher
                         WindowStyle = ProcessWindowStyle.Hidden
                     };
 
-                var process = new Process
+                using var process = new Process
                     {
                         StartInfo = processInfo
                     };
