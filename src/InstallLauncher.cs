@@ -17,7 +17,7 @@ namespace Installer.InstallLauncher
         {
             try
             {
-                if (((args.Length >= 1) && (!string.IsNullOrWhiteSpace(args[0]))))
+                if (args.Length >= 1 && !string.IsNullOrWhiteSpace(args[0]))
                 {
                     // A missing file is only logged and the program returns without an error.
                     if (!File.Exists(args[0]))
